@@ -80,6 +80,7 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
         public override double GetDwellTimeResolution()
         {
             // call polygon
+            UpdatePolygon();
             return m_polygon.GetDwellTimeResolution();
         }
 
@@ -89,6 +90,7 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
         public override double GetLoopTime()
         {
             // call polygon
+            UpdatePolygon();
             return m_polygon.GetLoopTime();
         }
 
@@ -140,7 +142,8 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
         private void UpdatePolygon()
         {
             // The polygon is refreshed from the current rectangle, angle and rendering properties
-            // before each render or bounding box, because the property setters only store values.
+            // before each render, bounding box, loop time or dwell resolution, because the property
+            // setters only store values.
             m_polygon.RenderingProperties = RenderingProperties;
 
             // determine rectangle corner points

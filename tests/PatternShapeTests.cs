@@ -202,13 +202,14 @@ namespace PatternShapes.Tests
         }
 
         [Fact]
-        public void RectangleTimingComesFromItsPolygon()
+        public void RectangleTimingBeforeAnyRenderIsThatOfTheRender()
         {
             MyPatternRectangle rectangle = Rectangle(30.0);
-            PatternPoint[] points = Points(rectangle.Render());
 
+            double loopTime = rectangle.GetLoopTime();
             Assert.Equal(Resolution, rectangle.GetDwellTimeResolution());
-            Assert.Equal(points.Sum(p => p.DwellTime) * Resolution, rectangle.GetLoopTime(), 12);
+            PatternPoint[] points = Points(rectangle.Render());
+            Assert.Equal(points.Sum(p => p.DwellTime) * Resolution, loopTime, 12);
             Assert.Equal(1e-6, rectangle.GetMinDwellTime());
             Assert.Equal(1e-6, rectangle.GetMaxDwellTime());
         }
