@@ -103,8 +103,8 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
             }
             set
             {
-                // A pitch of zero passes this check, though the point count divides by it.
-                if ((value < 0.0) || (value > 1.0))
+                // A pitch of zero is rejected, as the point count divides by it.
+                if ((value <= 0.0) || (value > 1.0))
                 {
                     throw new Exception("The parameter is out of range.");
                 }
@@ -169,8 +169,8 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
         {
             subPatternCollection.ImageRectangle = new Rectangle(RenderingProperties.PatternAlignmentsX.Range.Begin,
                                                                 RenderingProperties.PatternAlignmentsY.Range.Begin,
-                                                                RenderingProperties.PatternAlignmentsX.Range.End,
-                                                                RenderingProperties.PatternAlignmentsY.Range.End);
+                                                                RenderingProperties.PatternAlignmentsX.Range.End - RenderingProperties.PatternAlignmentsX.Range.Begin,
+                                                                RenderingProperties.PatternAlignmentsY.Range.End - RenderingProperties.PatternAlignmentsY.Range.Begin);
         }
 
         private Int32 GetGatePulseIdleDwellUnits()
@@ -188,8 +188,7 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
         {
             double length = Math.Sqrt( (m_end.X - m_begin.X) * (m_end.X - m_begin.X) + 
                                        (m_end.Y - m_begin.Y) * (m_end.Y - m_begin.Y));
-            // Truncation drops any partial step, so the spacing never exceeds the pitch. A pitch
-            // of zero makes the division infinite and the int cast does not yield a usable count.
+            // Truncation drops any partial step, so the spacing never exceeds the pitch.
             return 1 + (int)(length / m_pitch);
         }
 
@@ -294,9 +293,9 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
         {
             Point begin = TransformRelativeToAbsolute(m_begin);
             Point end = TransformRelativeToAbsolute(m_end);
-            // Width and height are End minus Begin, so they come out negative when End lies left
-            // of or above Begin.
-            return new Rectangle(begin.X, begin.Y, end.X - begin.X, end.Y - begin.Y);
+            // The box starts at the smaller coordinate of each axis, so End may lie left of or above
+            // Begin.
+            return new Rectangle(Math.Min(begin.X, end.X), Math.Min(begin.Y, end.Y), Math.Abs(end.X - begin.X), Math.Abs(end.Y - begin.Y));
         }
 
         /// <summary>

@@ -166,6 +166,7 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
             // applies its matrix.
             matrix.RotateAt((float)-m_angle, rotationCenter);
             matrix.TransformPoints(list);
+            matrix.Dispose();
 
             // modify polygon points
             m_polygon.ModifyPoint(0, list[0]);

@@ -185,7 +185,7 @@ namespace Rendario.Imaging.Scanning
             PatternAlignment alignmentY = RenderingProperties.PatternAlignmentsY;
             SubPatternCollection subPatternCollection = new SubPatternCollection();
             subPatternCollection.ImageRectangle = new Rectangle(alignmentX.Range.Begin, alignmentY.Range.Begin,
-                                                                alignmentX.Range.End, alignmentY.Range.End);
+                                                                alignmentX.Range.End - alignmentX.Range.Begin, alignmentY.Range.End - alignmentY.Range.Begin);
             subPatternCollection.DwellTimeBase = RenderingProperties.TargetDwellTimeResolution;
             subPatternCollection.Add(patternPointList, 0, 0, 0, 1);
 

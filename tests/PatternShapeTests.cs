@@ -55,6 +55,7 @@ namespace PatternShapes.Tests
             Assert.Throws<Exception>(() => line.End = new PointF(0.5f, 1.1f));
             Assert.Throws<Exception>(() => line.DwellTime = 26.209e-3);
             Assert.Throws<Exception>(() => line.Pitch = 1.1);
+            Assert.Throws<Exception>(() => line.Pitch = 0.0);
             Assert.Equal(new PointF(0f, 1f), line.Begin);
             Assert.Equal(new PointF(1f, 0f), line.End);
             Assert.Equal(25e-9, line.DwellTime);
@@ -109,6 +110,9 @@ namespace PatternShapes.Tests
             Rectangle box = line.GetDacBoundingBox();
 
             Assert.Equal(new Rectangle(ToDac(0.1f), ToDac(0.2f), ToDac(0.9f) - ToDac(0.1f), ToDac(0.6f) - ToDac(0.2f)), box);
+            line.Begin = new PointF(0.9f, 0.6f);
+            line.End = new PointF(0.1f, 0.2f);
+            Assert.Equal(box, line.GetDacBoundingBox());
         }
 
         [Fact]
