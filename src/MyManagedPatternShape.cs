@@ -126,8 +126,8 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
             // The pitch is split along the line direction and scaled per axis into DAC units, then
             // truncated to whole units, so small pitches on a short axis range can round to a zero
             // step.
-            PointF step = new PointF((float)TransformPitchXToDac(m_pitch * Math.Cos(angle)), 
-                                     (float)TransformPitchYToDac(m_pitch * Math.Sin(angle)));
+            PointF step = new PointF(TransformPitchXToDac(m_pitch * Math.Cos(angle)), 
+                                     TransformPitchYToDac(m_pitch * Math.Sin(angle)));
 
             // Calculate the end point of pattern, which will be the begin pattern point two.
             Point end = TransformRelativeToAbsolute(m_end);
@@ -138,7 +138,6 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
             Point begin = new Point((int)(end.X - (count - 1) * step.X), (int)(end.Y - (count - 1) * step.Y));
 
             // Create a pointer list.
-            int index = 0;
             PatternPointList patternPointList = new PatternPointList(count);            
 
             // Calculate the dwell time units.
@@ -150,13 +149,13 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
             // DAC range must stay within 0 to 65535.
             for (int i = 0; i < count; i++)
             {
-                patternPointList[index + i].X = (ushort)position.X;
-                patternPointList[index + i].Y = (ushort)position.Y;
-                patternPointList[index + i].DwellTime = dwellTimeUnits;
+                patternPointList[i].X = (ushort)position.X;
+                patternPointList[i].Y = (ushort)position.Y;
+                patternPointList[i].DwellTime = dwellTimeUnits;
                 // Every point in the line carries the same bit and dwell value, so the whole line
                 // is one uniform sub-pattern.
-                patternPointList[index + i].Bits = 0x01;
-                patternPointList[index + i].Reserved = 0x00;
+                patternPointList[i].Bits = 0x01;
+                patternPointList[i].Reserved = 0x00;
 
                 position.X += step.X;
                 position.Y += step.Y;
