@@ -33,7 +33,7 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
 			                      double angle)
         {
             // copy the rectangle
-            m_rectangle = new RectangleF(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+            m_rectangle = rectangle;
 
             // determine rectangle corner points
             PointF[] list = new PointF[] 
@@ -212,7 +212,7 @@ namespace Rendario.Imaging.Scanning.MyManagedPatternShape
         }
 
         /// <summary>
-        /// Gets or sets the pitch between two line.
+        /// Gets or sets the pitch between two points on a line.
         /// </summary>
         public double PitchLine
         {
